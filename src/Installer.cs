@@ -159,7 +159,7 @@ namespace WiFiAPService
                 return Main(newArgs);
             }
             
-            if (option.Equals("--setup"))
+            if (option.Equals("--setup") || option.Equals("--install"))
             {
                 RegConfig config = new RegConfig();
 
@@ -338,7 +338,7 @@ namespace WiFiAPService
                             break;
 
                         case Ternary.ERROR:
-                            Console.WriteLine(Util.LastError);
+                            Console.WriteLine(lastError);
                             return Exit(1);
 
                         default:
