@@ -250,14 +250,15 @@ namespace WiFiAPService
                         return Exit(1);
                     }
                     
-                    // Each Rollback flag is set only after its step has succeeded. A failure then
-                    // undoes only the completed steps, for example the registry but not yet the
-                    // binaries.
+                    // Each Rollback flag is set only after its step has succeeded, except the
+                    // binaries, which a failed copy may have left partway. A failure then undoes
+                    // only those steps, for example the registry but not yet the shortcuts.
                     installState.RegPresent = true;
                     installState.RollbackReg = true;
 
                     if (!InstallBinaries(config.InstallPath))
                     {
+                        installState.RollbackBins = Directory.Exists(config.InstallPath);
                         return Exit(1);
                     }
                     
@@ -895,8 +896,9 @@ namespace WiFiAPService
             String pathToSelf = Uri.UnescapeDataString(uri.Path);
             string tempPath = Path.Combine(Path.GetTempPath(), "WiFiAP");
             
-            // This is an exact, case-sensitive string comparison with the temp path.
-            if (!Directory.GetParent(pathToSelf).FullName.Equals(tempPath))
+            // Both paths are compared in their full form and without regard to case, as the temp
+            // path may be given in short or differently cased form.
+            if (!Directory.GetParent(pathToSelf).FullName.Equals(Path.GetFullPath(tempPath), StringComparison.OrdinalIgnoreCase))
             {
                 if (Directory.Exists(tempPath))
                 {
@@ -969,8 +971,7 @@ namespace WiFiAPService
                 // Copy Documentation
                 string docSource = Path.Combine(workingDir, "Documentation");
                 // Missing documentation fails the whole copy after the program files have already
-                // been copied. The caller's rollback flags are not yet set for binaries at that
-                // point.
+                // been copied, and the caller then rolls them back.
                 if (!Directory.Exists(docSource))
                 {
                     Console.WriteLine("\nERROR: {0} Does not exist in the source directory.  Please ensure that all files" +
