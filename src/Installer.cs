@@ -105,7 +105,7 @@ namespace WiFiAPService
                 else if (arg.StartsWith("--state="))
                 {
                     // Everything after the first '=' must parse as an integer, otherwise int.Parse
-                    // throws. The value is produced at 493 when the uninstaller relaunches itself
+                    // throws. The uninstall branch passes the value on when it relaunches itself
                     // from the temp folder.
                     int state = int.Parse(arg.Split('=')[1]);
                     installState = (InstallState)state;
@@ -314,7 +314,7 @@ namespace WiFiAPService
                 }
 
                 // In bridged mode Internet Connection Sharing is neither checked nor made a
-                // dependency at 389.
+                // dependency of the service.
                 if (!bridgeMode)
                 {
                     switch (ServiceRunning("SharedAccess", "Internet Connection Sharing", debugEnabled))
@@ -555,8 +555,8 @@ namespace WiFiAPService
                                 String[] newArgs = new String[args.Length + 1];
                                 Array.Copy(args, newArgs, args.Length);
                                 // The state is passed on so that the relaunched copy undoes
-                                // exactly the same steps. The child parses it with int.Parse at
-                                // 88, so the string form must be an integer.
+                                // exactly the same steps. The child parses it with int.Parse in
+                                // the argument loop, so the string form must be an integer.
                                 newArgs[newArgs.Length - 1] = "--state=" + (string)installState;
                                 // False means a copy in the temp folder was started, and this
                                 // instance exits at once, leaving the work to that copy.
