@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Diagnostics;
-using ServiceControl = WiFiAPService.ServiceControl;
 using Microsoft.Win32;
 using System.Threading;
 
